@@ -44,11 +44,11 @@ namespace BL_Service.Api
                     return device is null
                         ? NotFound(uid)
                         : TypedResults.Ok(new DeviceStatusDto(
-                            UID: device.UidString,
+                            Uid: device.UidString,
                             Name: device.Name,
                             Status: device.Status.ToString(),
                             Port: device.Port,
-                            AsOf: DateTime.UtcNow,
+                            LastUpdate: DateTime.UtcNow,
                             SensorCount: device.SensorList.Count));
                 })
                 .WithName("GetDeviceStatus"))
@@ -61,10 +61,10 @@ namespace BL_Service.Api
                     return device is null
                         ? NotFound(uid)
                         : TypedResults.Ok(new TelemetryDto(
-                            UID: device.UidString,
+                            Uid: device.UidString,
                             Sensors: device.SensorList.Select(DtoMapper.ToReadingDto).ToList(),
                             Status: device.Status.ToString(),
-                            CreatedOnUtc: DateTime.UtcNow));
+                            Timestamp: DateTime.UtcNow));
                 })
                 .WithName("GetTelemetry"))
                 .WithSummary("Latest reading of every sensor on one device.");
@@ -84,16 +84,16 @@ namespace BL_Service.Api
                         return ApiErrors.NotFound($"Device '{uid}' has no sensor '{sensor}'.");
 
                     return TypedResults.Ok(new SingleSensorDto(
-                        UID: device.UidString,
-                        SensorId: s.ShortName,
-                        Name: s.ShortName,
-                        Label: s.Name,
+                        Uid: device.UidString,
+                        Sensor: s.ShortName,
+                        ShortName: s.ShortName,
+                        Name: s.Name,
                         Value: DtoMapper.CleanValue(s),
                         Type: s.Type.ToString(),
                         Unit: DtoMapper.UnitFor(s.Type),
-                        Valid: s.IsValid,
+                        IsValid: s.IsValid,
                         Status: device.Status.ToString(),
-                        CreatedOnUtc: DateTime.UtcNow));
+                        Timestamp: DateTime.UtcNow));
                 })
                 .WithName("GetSensor"))
                 .WithSummary("Latest reading of one sensor, by ShortName.");

@@ -58,7 +58,7 @@ public static class ServiceEndpoints
             .WithName("GetServiceConfig")
             .WithSummary("The poll configuration and the informational (read-only) api bind address.");
 
-        app.MapPut("/service/config", async (HttpContext context) =>
+        app.MapPut("/service/config", async Task<Results<Ok<ConfigUpdateResultDto>, JsonHttpResult<ErrorDto>>> (HttpContext context) =>
                 await HandlePutAsync(context, configStore, quiesce))
             .Accepts<ServiceConfigUpdateRequestSchema>("application/json")
             .ProducesInvalidArgument()

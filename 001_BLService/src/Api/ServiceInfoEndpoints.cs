@@ -51,10 +51,10 @@ public static class ServiceInfoEndpoints
             .WithName("GetServiceInfo")
             .WithSummary("Service name, version, uptime and endpoint index.");
 
-        // Counts only devices currently reporting CONNECTED; the status string is always "healthy"
+        // Counts only devices currently reporting Connected; the status string is always "healthy"
         // whenever the endpoint answers.
         app.MapGet("/health", () => TypedResults.Ok(new HealthDto("healthy", DateTime.UtcNow,
-                devices.Count(d => d.Status == DeviceStatus.CONNECTED))))
+                devices.Count(d => d.Status == DeviceStatus.Connected))))
             .WithName("GetHealth")
             .WithSummary("Liveness probe. The only endpoint exempt from token authentication.");
 
