@@ -302,9 +302,9 @@ public static class DeviceWriteEndpoints
             if (err is not null) return err;
 
             // Route text is uppercased and prefixed, so "power" parses as BUTTON_POWER.
-            // Enum.TryParse also accepts numeric strings, so a digit-only segment can parse to a
-            // value.
-            if (!Enum.TryParse<Device_BENCHLAB.BUTTON>("BUTTON_" + button.ToUpperInvariant(), out var parsed))
+            // Enum.TryParse also accepts comma-separated lists and combines them, so a segment with
+            // a comma is refused.
+            if (button.Contains(',') || !Enum.TryParse<Device_BENCHLAB.BUTTON>("BUTTON_" + button.ToUpperInvariant(), out var parsed))
                 return ApiErrors.BadRequest($"Unknown button '{button}'. Valid values: power, reset, other, 5vsb.");
             // 5VSB is accepted only when Variant is exactly "BL2"; every other variant gets a 400
             // before the device is touched.
