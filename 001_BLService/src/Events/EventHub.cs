@@ -265,7 +265,7 @@ public sealed class EventHub : IEventPublisher
             // ParseValue reads one JSON value; trailing bytes after it are not checked here.
             using var document = JsonDocument.ParseValue(ref reader);
             var root = document.RootElement;
-            if (!root.TryGetProperty("type", out var typeElement) || typeElement.ValueKind != JsonValueKind.String)
+            if (root.ValueKind != JsonValueKind.Object || !root.TryGetProperty("type", out var typeElement) || typeElement.ValueKind != JsonValueKind.String)
             {
                 SendError(client, "invalid-argument", "Message is missing a string 'type' property.");
                 return;
