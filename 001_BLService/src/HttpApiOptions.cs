@@ -203,10 +203,10 @@ namespace BL_Service
                 }
 
                 // IPv6 hosts arrive in request Host headers in brackets, so "fe80::1" is added as
-                // "[fe80::1]".
+                // "[fe80::1]"; one already in brackets is not bracketed again.
                 hosts.Add(IPAddress.TryParse(apiHost, out IPAddress address)
                     && address.AddressFamily == AddressFamily.InterNetworkV6
-                    ? "[" + apiHost + "]"
+                    ? "[" + apiHost.Trim('[', ']') + "]"
                     : apiHost);
             }
 
