@@ -157,7 +157,7 @@ public class SensorPipeServer
             NamedPipeServerStream connectedPipe = next;
 
             // Fire-and-forget: each client runs independently and all its exceptions are logged
-            // inside. The token only stops a task that has not started yet.
+            // inside. It takes no token, so a connected instance always reaches the finally below.
             _ = Task.Run(async () =>
             {
                 try
@@ -180,7 +180,7 @@ public class SensorPipeServer
                     // from this point on.
                     connectedPipe.Dispose();
                 }
-            }, cancellationToken);
+            });
 
             try
             {
