@@ -26,7 +26,7 @@ public sealed class ServiceProcess : IAsyncDisposable
         PnpDir = Directory.CreateDirectory(Path.Combine(ContentRoot, "pnp")).FullName;
         Port = FreePort();
 
-        var appSettings = JsonNode.Parse(File.ReadAllText(Path.Combine(RepoRoot, "001_BLService/src/appsettings.json")))!.AsObject();
+        var appSettings = JsonNode.Parse(File.ReadAllText(Path.Combine(RepoRoot, "BL_Service/appsettings.json")))!.AsObject();
         appSettings["ApiSettings"]!["Port"] = Port;
         appSettings["ApiSettings"]!["PollInterval"] = 0.2;
         settings?.Invoke(appSettings);
@@ -39,7 +39,7 @@ public sealed class ServiceProcess : IAsyncDisposable
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-        start.ArgumentList.Add(Path.Combine(RepoRoot, "001_BLService/src/bin", configuration, "net10.0/BL_Service.dll"));
+        start.ArgumentList.Add(Path.Combine(RepoRoot, "BL_Service/bin", configuration, "net10.0/BL_Service.dll"));
         foreach (string arg in args) start.ArgumentList.Add(arg);
         start.Environment["PNP_DEVICES_DIR"] = PnpDir;
         start.Environment["BENCHLAB_SIM_MODELS"] = models ?? string.Empty;
