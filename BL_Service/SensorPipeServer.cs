@@ -339,7 +339,7 @@ public class SensorPipeServer
             {
                 // Format: WriteFanConfig:{profileId}:{fanId}  followed by a JSON line with FanConfigStruct fields
                 string[] parts = s.Split(':');
-                if (parts.Length != 3 || !int.TryParse(parts[1], out int fanId) || !int.TryParse(parts[2], out int profileId))
+                if (parts.Length != 3 || !int.TryParse(parts[1], out int profileId) || !int.TryParse(parts[2], out int fanId))
                 {
                     await WriteErrorAsync(writer, "Invalid WriteFanConfig format. Expected: WriteFanConfig:{profileId}:{fanId}");
                     return;
@@ -372,7 +372,7 @@ public class SensorPipeServer
                 bool success;
                 try
                 {
-                    success = device.WriteFanConfig(fanId, profileId, fanCfg);
+                    success = device.WriteFanConfig(profileId, fanId, fanCfg);
                 }
                 finally
                 {
