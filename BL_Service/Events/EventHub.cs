@@ -172,9 +172,8 @@ public sealed class EventHub : IEventPublisher
         {
             var length = 0;
             var overLimit = false;
-            // Despite its name, this counts every byte of the current message, kept or not; it is
-            // reset for each message.
-            long discardedBytes = 0;
+            // Every byte of the current message, kept or not; reset for each message.
+            long messageBytes = 0;
             WebSocketReceiveResult result;
             do
             {
@@ -188,7 +187,7 @@ public sealed class EventHub : IEventPublisher
                 // invalid-argument error; once one message passes
                 // MaxDiscardedBytes in total the connection is closed rather
                 // than letting an oversized message grind indefinitely.
-                discardedBytes += result.Count;
+                messageBytes += result.Count;
                 if (!overLimit)
                 {
                     // A message of exactly 4096 bytes is accepted. Once one fragment overflows,
@@ -206,7 +205,7 @@ public sealed class EventHub : IEventPublisher
 
                 // Example: with 4096-byte fragments the connection closes on the 257th fragment,
                 // when the total reaches 1,052,672 bytes, which is above 1,048,576.
-                if (discardedBytes > MaxDiscardedBytes)
+                if (messageBytes > MaxDiscardedBytes)
                 {
                     _logger.LogWarning(
                         "Events client {ClientId} kept sending one message past {Limit} bytes; closing the connection.",
