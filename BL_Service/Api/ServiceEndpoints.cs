@@ -207,7 +207,7 @@ public static class ServiceEndpoints
         {
             // Validation runs inside the update callback against the store's current values, so
             // the merged pair is checked as a whole even when only one member was sent.
-            await configStore.TryUpdateAsync(current =>
+            await configStore.UpdateAsync(current =>
             {
                 var intervalMs = newIntervalMs ?? current.IntervalMs;
                 var historyLength = newHistoryLength ?? current.HistoryLength;

@@ -57,7 +57,7 @@ public sealed class ServiceConfigStore
     /// </summary>
     /// <exception cref="TimeoutException">Another save held the lock for too long.</exception>
     /// <exception cref="JsonException">The file is not valid JSON.</exception>
-    public async Task TryUpdateAsync(Func<PollConfig, PollConfig> update, CancellationToken cancellationToken)
+    public async Task UpdateAsync(Func<PollConfig, PollConfig> update, CancellationToken cancellationToken)
     {
         if (!await SaveLock.WaitAsync(SaveLockTimeout, cancellationToken).ConfigureAwait(false))
             throw new TimeoutException("Another configuration save is in progress; try again.");

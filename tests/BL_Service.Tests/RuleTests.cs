@@ -152,7 +152,7 @@ public sealed class RuleTests
             var store = new ServiceConfigStore(file, new HttpApiOptions { PollIntervalSeconds = 1.0, HistoryLength = 600 });
             Assert.Equal(new PollConfig(1000, 600), store.Current);
 
-            await store.TryUpdateAsync(c => c with { IntervalMs = 250 }, CancellationToken.None);
+            await store.UpdateAsync(c => c with { IntervalMs = 250 }, CancellationToken.None);
             Assert.Equal(new PollConfig(250, 600), store.Current);
             JsonNode saved = JsonNode.Parse(File.ReadAllText(file))!;
             Assert.Equal(0.25, saved["ApiSettings"]!["PollInterval"]!.GetValue<double>());
@@ -163,11 +163,11 @@ public sealed class RuleTests
             Assert.Empty(ServiceConfigStore.Validate(60000, 10000));
 
             File.WriteAllText(file, "{ not json");
-            await Assert.ThrowsAnyAsync<JsonException>(() => store.TryUpdateAsync(c => c with { IntervalMs = 500 }, CancellationToken.None));
+            await Assert.ThrowsAnyAsync<JsonException>(() => store.UpdateAsync(c => c with { IntervalMs = 500 }, CancellationToken.None));
             Assert.Equal(250, store.Current.IntervalMs);
 
             await store.SaveLock.WaitAsync();
-            await Assert.ThrowsAsync<TimeoutException>(() => store.TryUpdateAsync(c => c, CancellationToken.None));
+            await Assert.ThrowsAsync<TimeoutException>(() => store.UpdateAsync(c => c, CancellationToken.None));
         }
         finally
         {
