@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Http;
 namespace BL_Service.Api;
 
 /// <summary>
-/// Shared OpenAPI response helpers for endpoints that surface <see cref="ApiException"/> via
+/// Shared OpenAPI response helpers for endpoints that surface <see cref="ApiStatusException"/> via
 /// <see cref="ApiErrors.WriteAsync"/>. Keeps endpoints from each repeating identical
 /// <c>.Produces</c> chains.
 /// </summary>
