@@ -227,7 +227,7 @@ public static class DeviceWriteEndpoints
                     // Maps the logical slot to the firmware's raw slot number from product id and
                     // version; firmware the contract does not recognise becomes a 400 rather than
                     // a guess.
-                    slot = Contract.ResolveCalSlot(named.Value, (int)device!.ProductId, device.Version);
+                    slot = Contract.ResolveCalSlot(named.Value, device!.ProductId, device.Version);
                 }
                 catch (UnknownFirmwareException e)
                 {

@@ -64,10 +64,10 @@ namespace BL_Service.Api
             (int)config.TempSource,
             (config.Temp ?? Array.Empty<short>()).Select(t => t / FanTempScale).ToList(),
             (config.Duty ?? Array.Empty<byte>()).Select(d => (int)d).ToList(),
-            (int)config.RampStep,
-            (int)config.FixedDuty,
-            (int)config.MinDuty,
-            (int)config.MaxDuty,
+            config.RampStep,
+            config.FixedDuty,
+            config.MinDuty,
+            config.MaxDuty,
             config.FanStop == Device_BENCHLAB.FAN_STOP.ON);
 
         public static Device_BENCHLAB.FanConfigStruct FromDto(FanConfigDto dto, int curvePoints)
@@ -112,8 +112,8 @@ namespace BL_Service.Api
             // Each narrowing cast below is lossless, because every value was range-checked above.
             return new Device_BENCHLAB.FanConfigStruct
             {
-                FanMode = (Device_BENCHLAB.FAN_MODE)(byte)dto.FanMode,
-                TempSource = (Device_BENCHLAB.TEMP_SRC)(byte)dto.TempSource,
+                FanMode = (Device_BENCHLAB.FAN_MODE)dto.FanMode,
+                TempSource = (Device_BENCHLAB.TEMP_SRC)dto.TempSource,
                 Temp = temp,
                 Duty = duty,
                 RampStep = (byte)dto.RampStep,
@@ -125,8 +125,8 @@ namespace BL_Service.Api
         }
 
         public static RgbConfigDto ToDto(Device_BENCHLAB.RGBConfigStruct config) =>
-            new RgbConfigDto((int)config.Mode, (int)config.Red, (int)config.Green, (int)config.Blue,
-                (int)config.Direction, (int)config.Speed);
+            new RgbConfigDto((int)config.Mode, config.Red, config.Green, config.Blue,
+                (int)config.Direction, config.Speed);
 
         public static Device_BENCHLAB.RGBConfigStruct FromDto(RgbConfigDto dto)
         {
@@ -140,17 +140,17 @@ namespace BL_Service.Api
 
             return new Device_BENCHLAB.RGBConfigStruct
             {
-                Mode = (Device_BENCHLAB.RGB_MODE)(byte)dto.Mode,
+                Mode = (Device_BENCHLAB.RGB_MODE)dto.Mode,
                 Red = (byte)dto.Red,
                 Green = (byte)dto.Green,
                 Blue = (byte)dto.Blue,
-                Direction = (Device_BENCHLAB.RGB_DIRECTION)(byte)dto.Direction,
+                Direction = (Device_BENCHLAB.RGB_DIRECTION)dto.Direction,
                 Speed = (byte)dto.Speed
             };
         }
 
         public static CalibrationDto ToDto(Device_BENCHLAB.CalibrationStruct config) => new CalibrationDto(
-            (int)config.Crc,
+            config.Crc,
             ToDtoList(config.Vin),
             ToDto(config.Vdd),
             ToDto(config.Vref),
@@ -222,7 +222,7 @@ namespace BL_Service.Api
         }
 
         private static CalibrationValueDto ToDto(Device_BENCHLAB.CalibrationValueStruct value) =>
-            new CalibrationValueDto((int)value.Offset, (int)value.GainOffset);
+            new CalibrationValueDto(value.Offset, value.GainOffset);
 
         private static List<CalibrationValueDto> ToDtoList(Device_BENCHLAB.CalibrationValueStruct[]? values) =>
             (values ?? Array.Empty<Device_BENCHLAB.CalibrationValueStruct>()).Select(ToDto).ToList();
