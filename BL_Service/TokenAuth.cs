@@ -108,8 +108,8 @@ public static class TokenAuth
 
         // SHA-256 always yields 32 bytes, so both buffers are exactly filled whatever the token
         // lengths.
-        Span<byte> expectedHash = stackalloc byte[32];
-        Span<byte> presentedHash = stackalloc byte[32];
+        Span<byte> expectedHash = stackalloc byte[SHA256.HashSizeInBytes];
+        Span<byte> presentedHash = stackalloc byte[SHA256.HashSizeInBytes];
         SHA256.HashData(Encoding.UTF8.GetBytes(expected), expectedHash);
         SHA256.HashData(Encoding.UTF8.GetBytes(presented), presentedHash);
 

@@ -12,9 +12,6 @@ namespace BL_Service.Api;
 /// </summary>
 public static class EventsEndpoints
 {
-    /// <summary>Maximum number of concurrent event stream clients.</summary>
-    private const int MaxClients = 32;
-
     /// <summary>WebSocket keep-alive interval and timeout for accepted event stream sockets.</summary>
     private static readonly TimeSpan Heartbeat = TimeSpan.FromSeconds(15);
 
@@ -46,11 +43,11 @@ public static class EventsEndpoints
             }
 
             // The slot check comes after both rejections so a refused request never holds a slot;
-            // MaxClients only appears in the message, the real cap is whatever the hub enforces.
+            // the cap is the hub's EventHub.MaxClients.
             if (!hub.TryReserveClientSlot())
             {
                 await ApiErrors.WriteAsync(context, StatusCodes.Status503ServiceUnavailable,
-                    "busy", $"The service already has the maximum of {MaxClients} event stream clients. Retry later.");
+                    "busy", $"The service already has the maximum of {EventHub.MaxClients} event stream clients. Retry later.");
                 return;
             }
 

@@ -65,7 +65,7 @@ public static class OriginGuard
             {
                 if (!IsAllowed(allowedOrigins, origin))
                 {
-                    await ApiErrors.WriteAsync(context, 403, "forbidden-origin",
+                    await ApiErrors.WriteAsync(context, StatusCodes.Status403Forbidden, "forbidden-origin",
                         $"Origin '{origin}' is not allowed to change state on this service. "
                         + "Add it to ApiSettings:CorsOrigins if this is intentional.");
                     return;
@@ -79,7 +79,7 @@ public static class OriginGuard
                 // header all pass, so non-browser clients without these headers are unaffected.
                 if (string.Equals(fetchSite, "cross-site", StringComparison.OrdinalIgnoreCase))
                 {
-                    await ApiErrors.WriteAsync(context, 403, "forbidden-origin",
+                    await ApiErrors.WriteAsync(context, StatusCodes.Status403Forbidden, "forbidden-origin",
                         "A cross-site browser request may not change state on this service.");
                     return;
                 }

@@ -64,7 +64,7 @@ public static class ServiceEndpoints
             .ProducesInvalidArgument()
             .ProducesForbiddenOrigin()
             .ProducesBusy()
-            .ProducesApiErrors(502)
+            .ProducesApiErrors(StatusCodes.Status502BadGateway)
             .WithName("SetServiceConfig")
             .WithSummary("Merges a partial poll.* body over the current configuration and persists it. " +
                          "api.* is read-only: 400.");
@@ -89,9 +89,9 @@ public static class ServiceEndpoints
 
                 // Awaited outside the lock so waiting callers do not hold it while the drain runs.
                 var result = await task.ConfigureAwait(false);
-                return TypedResults.Json(result, ApiJson.Options, statusCode: 202);
+                return TypedResults.Json(result, ApiJson.Options, statusCode: StatusCodes.Status202Accepted);
             })
-            .Produces<RestartResultDto>(202)
+            .Produces<RestartResultDto>(StatusCodes.Status202Accepted)
             .ProducesForbiddenOrigin()
             .WithName("RestartService")
             .WithSummary(
