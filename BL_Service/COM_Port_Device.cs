@@ -105,10 +105,10 @@ namespace BL_Service
         /// </summary>
         public event Action<string, ushort, ushort> DeviceDisconnected;
 
-        private readonly Microsoft.Extensions.Logging.ILogger _logger;
+        private readonly ILogger _logger;
         private bool _disposed;
 
-        public ComPortMonitor(Microsoft.Extensions.Logging.ILogger logger)
+        public ComPortMonitor(ILogger logger)
         {
             _logger = logger;
         }

@@ -17,7 +17,7 @@ namespace BL_Service.Api
 
         public static void Map(
             IEndpointRouteBuilder app,
-            List<BENCHLAB_Core.Device_BENCHLAB> devices,
+            List<Device_BENCHLAB> devices,
             ConcurrentDictionary<string, ConcurrentQueue<HistoryEntryDto>> history)
         {
             // Returns every device in the list whatever its Status, so an empty list gives 200
@@ -159,7 +159,7 @@ namespace BL_Service.Api
         /// Shared 404 body for every endpoint that takes a uid, so the message stays the same
         /// across routes.
         /// </summary>
-        private static Microsoft.AspNetCore.Http.HttpResults.JsonHttpResult<ErrorDto> NotFound(string uid) =>
+        private static JsonHttpResult<ErrorDto> NotFound(string uid) =>
             ApiErrors.NotFound($"No device with uid '{uid}'.");
     }
 }
